@@ -12,11 +12,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 	{
 		// To map the first set of DFFB input parameters to the second (real time vs stopwatch mode) set
 		private const int ParameterRepeatOffset = 100;
-		/// <summary>
-		/// Static, so the last applied unit is shared by every manager instance; a change on one
-		/// device suppresses the update on another unless forced.
-		/// </summary>
-		private static string systemTemperatureUnits;
+		private string systemTemperatureUnits;
 
 		private readonly Dictionary<string, ParameterEffectsRule> rules = new Dictionary<string, ParameterEffectsRule>();
 
@@ -123,9 +119,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 						nextRule = chainedHidingApplied && (nextRule == null) ? rules[p.AffectedParameterId] : nextRule;
 						ApplyConditionalUnitText(connector, parameterValue, p);
 					}
-					// Uses the original primaryParameterId on every pass, not the chained rule's
-					// id.
-					ApplyRuleToNextPointIfApplicable(primaryParameterId, parameterValue, rule, connector);
+					ApplyRuleToNextPointIfApplicable(rule.PrimaryParameterId, parameterValue, rule, connector);
 					if (nextRule != null)
 					{
 						// The chained rule is evaluated with the stored value of its own primary
