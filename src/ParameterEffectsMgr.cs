@@ -163,10 +163,6 @@ namespace VersaPLC.VersaPLCParameterInfo
 			{
 				return false;
 			}
-			// The cache is updated before the device is opened, so a failed lookup below still
-			// counts as the units having been applied.
-			systemTemperatureUnits = sysTempUnits;
-
 			IMetaObjectStub stub;
 			try
 			{
@@ -197,6 +193,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 				{
 					ApplySystemUnitsTextToParameter(connector, sysTempParam, sysTempUnits);
 				}
+				systemTemperatureUnits = sysTempUnits;
 				updateSucceeded = true;
 			}
 			catch
@@ -429,9 +426,11 @@ namespace VersaPLC.VersaPLCParameterInfo
 				return;
 			}
 			var primaryParameterNext = connector.HostParameterSet.GetParameter(id + ParameterRepeatOffset);
-			// Throws KeyNotFoundException if no rule is keyed by the repeat id, or a null
-			// reference if that parameter is absent.
-			rule = rules[(id + ParameterRepeatOffset).ToString(CultureInfo.InvariantCulture)];
+			// Nothing to apply when the repeat parameter is absent or is not the primary of a rule.
+			if ((primaryParameterNext == null) || !rules.TryGetValue((id + ParameterRepeatOffset).ToString(CultureInfo.InvariantCulture), out rule))
+			{
+				return;
+			}
 			foreach (var affectedParameter in rule.AffectedParameters)
 			{
 				ApplyParameterHiding(connector, primaryParameterNext.Value, affectedParameter);

@@ -1,3 +1,5 @@
+using System;
+using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.DeviceObject;
 using Xunit;
 using static VersaPLC.VersaPLCParameterInfo.Tests.Host;
@@ -34,6 +36,36 @@ namespace VersaPLC.VersaPLCParameterInfo.Tests
 			manager.ApplyAllRulesForParameterValue("1", "1");
 
 			Assert.Equal(AccessRight.None, hidden.AccessRight);
+		}
+		[Fact]
+		public void UpdateSystemUnits_AFailedUpdateIsTriedAgain()
+		{
+			var host = new Host();
+			Parameter four = P(4);
+			var manager = host.Module(four, Rule("SystemUnitRule", "4"));
+			IMetaObject module = host.Objects.GetObjectToRead(1, manager.DeviceGuid);
+
+			// Without its I/O connector the update fails; once it is back, the units are applied.
+			host.Objects.Add(1, manager.DeviceGuid, module.ParentObjectGuid, new Device());
+			Assert.ThrowsAny<Exception>(() => manager.UpdateSystemUnitsTextForAllParameters(false));
+			host.Objects.Add(1, manager.DeviceGuid, module.ParentObjectGuid, module.Object);
+
+			Assert.True(manager.UpdateSystemUnitsTextForAllParameters(false));
+			Assert.Equal("°C", four.UnitText);
+		}
+
+		[Fact]
+		public void ApplyForValue_SkipsARepeatSetWithNoRuleOrNoParameter()
+		{
+			var host = new Host();
+			Parameter repeat = P(101);
+			host.Module(repeat, Rule("ConditionalUnitRule", "1", "101", "1", "mA")).ApplyAllRulesForParameterValue("1", "1");
+			Assert.Equal("mA", repeat.UnitText);
+			Assert.True(host.Objects.LastEditCommitted);
+
+			host = new Host();
+			host.Module(P(102), Rule("ParamHidingRule", "1", "101", "0"), Rule("ParamHidingRule", "101", "102", "0")).ApplyAllRulesForParameterValue("1", "1");
+			Assert.True(host.Objects.LastEditCommitted);
 		}
 	}
 }
