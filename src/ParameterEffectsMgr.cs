@@ -107,8 +107,9 @@ namespace VersaPLC.VersaPLCParameterInfo
 				// then, if there is another rule applicable to the 
 				// parameter indicated by the first rule, apply this second rule.
 				// do this recursively until there are no more 
-				// parameters affected.
-				while (rule != null)
+				// parameters affected, or the chain comes back to a rule already applied.
+				var appliedRules = new HashSet<ParameterEffectsRule>();
+				while ((rule != null) && appliedRules.Add(rule))
 				{
 					ParameterEffectsRule nextRule = null;
 					foreach (AffectedParameterEffects p in rule.AffectedParameters)
@@ -126,8 +127,6 @@ namespace VersaPLC.VersaPLCParameterInfo
 						// parameter, not the incoming value.
 						parameterValue = GetParameterValue(connector, nextRule.PrimaryParameterId);
 					}
-					// The loop only ends when no chain is found, so rules forming a cycle where
-					// nothing is hidden would loop without end.
 					rule = nextRule;
 				}
 				updateSucceeded = true;

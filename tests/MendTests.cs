@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using _3S.CoDeSys.Core.Objects;
 using _3S.CoDeSys.DeviceObject;
 using Xunit;
@@ -37,6 +38,7 @@ namespace VersaPLC.VersaPLCParameterInfo.Tests
 
 			Assert.Equal(AccessRight.None, hidden.AccessRight);
 		}
+
 		[Fact]
 		public void UpdateSystemUnits_AFailedUpdateIsTriedAgain()
 		{
@@ -66,6 +68,16 @@ namespace VersaPLC.VersaPLCParameterInfo.Tests
 			host = new Host();
 			host.Module(P(102), Rule("ParamHidingRule", "1", "101", "0"), Rule("ParamHidingRule", "101", "102", "0")).ApplyAllRulesForParameterValue("1", "1");
 			Assert.True(host.Objects.LastEditCommitted);
+		}
+
+		[Fact]
+		public void ApplyForValue_EndsAChainThatComesBackToARuleAlreadyApplied()
+		{
+			Parameter one = P(1), two = P(2);
+			var manager = new Host().Module(one, two, Rule("ParamHidingRule", "1", "2", "1"), Rule("ParamHidingRule", "2", "1", "1"));
+
+			Assert.True(Task.Run(() => manager.ApplyAllRulesForParameterValue("1", "0")).Wait(TimeSpan.FromSeconds(5)));
+			Assert.Equal("1:ReadWrite 2:ReadWrite", State(one, two));
 		}
 	}
 }
