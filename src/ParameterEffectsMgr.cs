@@ -591,8 +591,8 @@ namespace VersaPLC.VersaPLCParameterInfo
 				{
 					effects.ValuesForParameterHiding.Add(item.ValueForHiding);
 				}
-				// Each later row for the same affected parameter overwrites this flag, so the last
-				// row wins.
+				// Each later row for the same affected parameter that carries a flag overwrites this
+				// one, so the last such row wins.
 				effects.ReadWriteAccess = string.IsNullOrEmpty(item.ReadWriteAccess) || item.ReadWriteAccess != "0";
 				// A unit entry is recorded only when both the value and the text are non-empty.
 				if (item.ValueForUnitText.Length > 0 && item.UnitText.Length > 0)
@@ -620,7 +620,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 				{
 					effects.ValuesForParameterHiding.Add(item.ValueForHiding);
 				}
-				effects.ReadWriteAccess = string.IsNullOrEmpty(item.ReadWriteAccess) || item.ReadWriteAccess != "0";
+				effects.ReadWriteAccess = string.IsNullOrEmpty(item.ReadWriteAccess) ? effects.ReadWriteAccess : item.ReadWriteAccess != "0";
 				if (item.ValueForUnitText.Length > 0 && item.UnitText.Length > 0)
 				{
 					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText };

@@ -38,7 +38,8 @@ namespace VersaPLC.VersaPLCParameterInfo
 		public string ValueForHiding { get; set; }
 		/// <summary>
 		/// Kept as text: "0" means read only, and any other value, including empty, means
-		/// read/write.
+		/// read/write; an empty one, as on a unit row, keeps the flag of an earlier row for the same
+		/// affected parameter.
 		/// </summary>
 		public string ReadWriteAccess { get; set; }
 		public string ValueForUnitText{ get; set; }

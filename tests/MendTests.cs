@@ -79,5 +79,13 @@ namespace VersaPLC.VersaPLCParameterInfo.Tests
 			Assert.True(Task.Run(() => manager.ApplyAllRulesForParameterValue("1", "0")).Wait(TimeSpan.FromSeconds(5)));
 			Assert.Equal("1:ReadWrite 2:ReadWrite", State(one, two));
 		}
+
+		[Fact]
+		public void LoadRules_AUnitRowKeepsTheReadOnlyFlagOfAnEarlierRow()
+		{
+			var manager = new Host().Module(Rule("ParamHidingRule", "1", "3", "0", "0"), Rule("ConditionalUnitRule", "1", "3", "1", "mV"));
+
+			Assert.Equal("3 hide=0 rw=False units=1:mV", Effects(manager.Rules["1"]));
+		}
 	}
 }
