@@ -493,14 +493,14 @@ namespace VersaPLC.VersaPLCParameterInfo
 						{
 							break;
 						}
-						var convertToC = new ParameterGrammarItem
+						var conditionalUnitRule = new ParameterGrammarItem
 						{
 							PrimaryParameterId = item.SubElements[0].Value,
 							AffectedParameterId = item.SubElements[1].Value,
 							ValueForUnitText = item.SubElements[2].Value,
 							UnitText = item.SubElements[3].Value
 						};
-						items.Add(convertToC);
+						items.Add(conditionalUnitRule);
 						break;
 
 					case "localTypes:SystemUnitRule":
@@ -557,12 +557,12 @@ namespace VersaPLC.VersaPLCParameterInfo
 				return sysTempUnits;
 			}
 			metaObject = SystemInstances.ObjectMgr.GetObjectToRead(stub.ProjectHandle, stub.ObjectGuid);
-			if (!(metaObject.Object is IDeviceObject comport))
+			if (!(metaObject.Object is IDeviceObject parentDevice))
 			{
 				return sysTempUnits;
 			}
 
-			var parameter = comport.Connectors
+			var parameter = parentDevice.Connectors
 				.Cast<IConnector>()
 				.Where(conn => conn.ModuleType == DeviceDescriptorIds.BackplaneModuleType)
 				.Select(backplaneConnector => backplaneConnector.HostParameterSet)
