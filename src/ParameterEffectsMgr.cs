@@ -112,13 +112,13 @@ namespace VersaPLC.VersaPLCParameterInfo
 				while ((rule != null) && appliedRules.Add(rule))
 				{
 					ParameterEffectsRule nextRule = null;
-					foreach (AffectedParameterEffects p in rule.AffectedParameters)
+					foreach (AffectedParameterEffects affectedParameter in rule.AffectedParameters)
 					{
-						bool chainedHidingApplied = ApplyChainedParameterHiding(connector, parameterValue, p);
+						bool chainedHidingApplied = ApplyChainedParameterHiding(connector, parameterValue, affectedParameter);
 						// Only the first chained rule found in this pass is followed; later ones
 						// are ignored.
-						nextRule = chainedHidingApplied && (nextRule == null) ? rules[p.AffectedParameterId] : nextRule;
-						ApplyConditionalUnitText(connector, parameterValue, p);
+						nextRule = chainedHidingApplied && (nextRule == null) ? rules[affectedParameter.AffectedParameterId] : nextRule;
+						ApplyConditionalUnitText(connector, parameterValue, affectedParameter);
 					}
 					ApplyRuleToNextPointIfApplicable(rule.PrimaryParameterId, parameterValue, rule, connector);
 					if (nextRule != null)
@@ -272,8 +272,8 @@ namespace VersaPLC.VersaPLCParameterInfo
 			{
 				return string.Empty;
 			}
-			var p = connector.HostParameterSet.GetParameter(id);
-			return p == null ? string.Empty : p.Value;
+			var parameter = connector.HostParameterSet.GetParameter(id);
+			return parameter == null ? string.Empty : parameter.Value;
 		}
 
 		private static void ApplySystemUnitsTextToParameter(IConnector connector, string parameterId, string sysTempUnits)
@@ -288,15 +288,15 @@ namespace VersaPLC.VersaPLCParameterInfo
 			{
 				return;
 			}
-			IStringTable2 stringTable2 = device.StringTable;
-			if (stringTable2 == null)
+			IStringTable2 stringTable = device.StringTable;
+			if (stringTable == null)
 			{
 				return;
 			}
 			if (parameterSet.GetParameter(id) is IParameter12 param)
 			{
 				// The unit is set as a literal string with an empty namespace and identifier.
-				param.SetUnit(stringTable2.CreateStringRef(string.Empty, string.Empty, sysTempUnits));
+				param.SetUnit(stringTable.CreateStringRef(string.Empty, string.Empty, sysTempUnits));
 			}
 		}
 
@@ -326,14 +326,14 @@ namespace VersaPLC.VersaPLCParameterInfo
 				break;
 			}
 
-			var d = connector.GetDeviceObject() as IDeviceObject6;
-			if (d == null)
+			var device = connector.GetDeviceObject() as IDeviceObject6;
+			if (device == null)
 			{
 				return;
 			}
 			IParameterSet parameterSet = connector.HostParameterSet;
-			IStringTable2 stringTable2 = d.StringTable;
-			if (stringTable2 == null)
+			IStringTable2 stringTable = device.StringTable;
+			if (stringTable == null)
 			{
 				return;
 			}
@@ -341,7 +341,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 			// apply unit text (or lack thereof) to parameter
 			if (parameterSet.GetParameter(id) is IParameter12 param)
 			{
-				param.SetUnit(stringTable2.CreateStringRef(string.Empty, string.Empty, unitText));
+				param.SetUnit(stringTable.CreateStringRef(string.Empty, string.Empty, unitText));
 			}
 		}
 
@@ -411,10 +411,10 @@ namespace VersaPLC.VersaPLCParameterInfo
 			var id = int.Parse(primaryParamId, CultureInfo.InvariantCulture);
 			foreach (AffectedParameterEffects affectedParameter in rule.AffectedParameters)
 			{
-				var id2 = int.Parse(affectedParameter.AffectedParameterId, CultureInfo.InvariantCulture);
+				var affectedId = int.Parse(affectedParameter.AffectedParameterId, CultureInfo.InvariantCulture);
 				// Applies only when this rule affects its own repeat at id + 100; for example,
 				// primary 7 affecting 107.
-				if (id2 == id + ParameterRepeatOffset)
+				if (affectedId == id + ParameterRepeatOffset)
 				{
 					doApplyRuleToNextPoint = !affectedParameter.ValuesForParameterHiding.Contains(parameterValue);
 					break;
