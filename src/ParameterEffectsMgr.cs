@@ -278,9 +278,8 @@ namespace VersaPLC.VersaPLCParameterInfo
 
 		private static void ApplySystemUnitsTextToParameter(IConnector connector, string parameterId, string sysTempUnits)
 		{
-			int id;
 			IParameterSet parameterSet = connector.HostParameterSet;
-			if (!int.TryParse(parameterId, out id))
+			if (!int.TryParse(parameterId, out int id))
 			{
 				return;
 			}
