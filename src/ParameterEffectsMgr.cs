@@ -596,11 +596,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 				// A unit entry is recorded only when both the value and the text are non-empty.
 				if (item.ValueForUnitText.Length > 0 && item.UnitText.Length > 0)
 				{
-					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText };
-					if (item.UnitText.Length > 0)
-					{
-						unitTextItem.UnitText = item.UnitText;
-					}
+					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText, UnitText = item.UnitText };
 					effects.ValuesForUnitText.Add(unitTextItem);
 				}
 				rule.AffectedParameters.Add(effects);
@@ -622,11 +618,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 				effects.ReadWriteAccess = string.IsNullOrEmpty(item.ReadWriteAccess) ? effects.ReadWriteAccess : item.ReadWriteAccess != "0";
 				if (item.ValueForUnitText.Length > 0 && item.UnitText.Length > 0)
 				{
-					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText };
-					if (item.UnitText.Length > 0)
-					{
-						unitTextItem.UnitText = item.UnitText;
-					}
+					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText, UnitText = item.UnitText };
 					effects.ValuesForUnitText.Add(unitTextItem);
 				}
 				found = true;
@@ -650,11 +642,7 @@ namespace VersaPLC.VersaPLCParameterInfo
 				effects.ReadWriteAccess = string.IsNullOrEmpty(item.ReadWriteAccess) || item.ReadWriteAccess != "0";
 				if (item.ValueForUnitText.Length > 0 && item.UnitText.Length > 0)
 				{
-					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText };
-					if (item.UnitText.Length > 0)
-					{
-						unitTextItem.UnitText = item.UnitText;
-					}
+					var unitTextItem = new AffectedParameterUnitTextItem { ParameterValue = item.ValueForUnitText, UnitText = item.UnitText };
 					effects.ValuesForUnitText.Add(unitTextItem);
 				}
 				rules[item.PrimaryParameterId].AffectedParameters.Add(effects);
